@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 
 namespace RedCheck.Hashing.Cpverify {
     /// <summary>
@@ -67,10 +68,10 @@ namespace RedCheck.Hashing.Cpverify {
             };
             p.Start();
             char[] trim = Environment.NewLine.ToCharArray();
-            // Stdout is drained before stderr; a child filling the stderr pipe first can block
-            // both processes.
+            // Stderr is drained alongside stdout, so a child filling either pipe can't block.
+            Task<string> error = p.StandardError.ReadToEndAsync();
             string output = p.StandardOutput.ReadToEnd()?.TrimEnd(trim);
-            errorOutput = p.StandardError.ReadToEnd()?.TrimEnd(trim);
+            errorOutput = error.Result?.TrimEnd(trim);
             p.WaitForExit();
             exitCode = p.ExitCode;
             return output;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using RedCheck.Hashing.Cpverify;
 using Xunit;
 
@@ -30,9 +31,13 @@ namespace RedCheck.Hashing.Cpverify.Tests {
 
         [Fact]
         public void GetHashStringThrowsWithToolStderrOnFailure() {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            var ex = Assert.Throws<Exception>(() => HasherBehindCheck().GetHashString(path, HashAlgorithm.GR3411));
-            Assert.Equal("cpverify.exe: cannot open file: " + path, ex.Message);
+            // The long name gives more stderr than a pipe holds, written before stdout closes.
+            foreach (string name in new[] { Guid.NewGuid().ToString("N"), new string('x', 70000) }) {
+                string path = Path.Combine(Path.GetTempPath(), name);
+                var run = Task.Run(() => Assert.Throws<Exception>(() => HasherBehindCheck().GetHashString(path, HashAlgorithm.GR3411)));
+                Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "GetHashString hung");
+                Assert.Equal("cpverify.exe: cannot open file: " + path, run.Result.Message);
+            }
         }
     }
 }
