@@ -26,7 +26,7 @@ namespace RedCheck.Hashing.Cpverify {
         }
 
         public string GetHashString(string filePath, HashAlgorithm hashAlgorithm) {
-            string result = RunCpverify(ExecutableName, $"-mk {QuoteArgument(filePath)} -alg {hashAlgorithm}", out int exitCode,
+            string result = RunCpverify(Path.GetFullPath(ExecutableName), $"-mk {QuoteArgument(filePath)} -alg {hashAlgorithm}", out int exitCode,
                 out string errorOutput);
             if (exitCode != 0) {
                 throw new Exception(errorOutput);
