@@ -56,7 +56,7 @@ namespace RedCheck.Hashing.Cpverify {
         }
 
         static string RunCpverify(string cpverifyPath, string args, out int exitCode, out string errorOutput) {
-            var p = new Process {
+            using (var p = new Process {
                 StartInfo = {
                     FileName = cpverifyPath,
                     Arguments = args,
@@ -65,16 +65,17 @@ namespace RedCheck.Hashing.Cpverify {
                     RedirectStandardError = true,
                     WorkingDirectory = Directory.GetCurrentDirectory()
                 }
-            };
-            p.Start();
-            char[] trim = Environment.NewLine.ToCharArray();
-            // Stderr is drained alongside stdout, so a child filling either pipe can't block.
-            Task<string> error = p.StandardError.ReadToEndAsync();
-            string output = p.StandardOutput.ReadToEnd()?.TrimEnd(trim);
-            errorOutput = error.Result?.TrimEnd(trim);
-            p.WaitForExit();
-            exitCode = p.ExitCode;
-            return output;
+            }) {
+                p.Start();
+                char[] trim = Environment.NewLine.ToCharArray();
+                // Stderr is drained alongside stdout, so a child filling either pipe can't block.
+                Task<string> error = p.StandardError.ReadToEndAsync();
+                string output = p.StandardOutput.ReadToEnd()?.TrimEnd(trim);
+                errorOutput = error.Result?.TrimEnd(trim);
+                p.WaitForExit();
+                exitCode = p.ExitCode;
+                return output;
+            }
         }
     }
 }
